@@ -12,7 +12,7 @@ namespace Mkv2mp4.Tests
             ProgramDomain.Run(CheckNeroAac);
         }
 
-        private static void CheckNeroAac(string unused)
+        private static void CheckNeroAac(string[] unused)
         {
             string folder = AppDomain.CurrentDomain.BaseDirectory;
             string[] copies = { Path.Combine(folder, "BeSweet", "neroAacEnc.exe"), Path.Combine(folder, "eac3to", "neroAacEnc.exe") };

@@ -11,7 +11,7 @@ namespace Mkv2mp4.Tests
     /// </summary>
     internal sealed class ProgramDomain : MarshalByRefObject
     {
-        public static void Run(Action<string> body, string argument = "")
+        public static void Run(Action<string[]> body, params string[] arguments)
         {
             AppDomainSetup setup = new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/') + "/" };
             AppDomain domain = AppDomain.CreateDomain("program", null, setup);
@@ -19,7 +19,7 @@ namespace Mkv2mp4.Tests
             {
                 ProgramDomain runner = (ProgramDomain)domain.CreateInstanceAndUnwrap(
                     typeof(ProgramDomain).Assembly.FullName, typeof(ProgramDomain).FullName);
-                string failure = runner.Invoke(body.Method.DeclaringType.AssemblyQualifiedName, body.Method.Name, argument);
+                string failure = runner.Invoke(body.Method.DeclaringType.AssemblyQualifiedName, body.Method.Name, arguments);
                 if (failure != null) throw new XunitException(failure);
             }
             finally
@@ -28,12 +28,12 @@ namespace Mkv2mp4.Tests
             }
         }
 
-        public string Invoke(string type, string method, string argument)
+        public string Invoke(string type, string method, string[] arguments)
         {
             try
             {
                 Type.GetType(type).GetMethod(method, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
-                    .Invoke(null, new object[] { argument });
+                    .Invoke(null, new object[] { arguments });
                 return null;
             }
             catch (TargetInvocationException failure)
