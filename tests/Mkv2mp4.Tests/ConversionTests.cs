@@ -30,12 +30,12 @@ namespace Mkv2mp4.Tests
             return work.Folder + "/out\\" + output;
         }
 
-        /// <summary>The handler types of the tracks of an MP4 file.</summary>
+        /// <summary>The media handler types of the tracks of a file that the stand-in wrote with a text track (QuickTime boxes).</summary>
         private static List<string> Handlers(string mp4)
         {
             string data = Encoding.GetEncoding("iso-8859-1").GetString(File.ReadAllBytes(mp4));
-            return Regex.Matches(data, "hdlr.{4}mhlr(.{4})|hdlr.{4}\0\0\0\0(.{4})", RegexOptions.Singleline).Cast<Match>()
-                .Select(m => m.Groups[1].Value + m.Groups[2].Value).ToList();
+            return Regex.Matches(data, "hdlr.{4}mhlr(.{4})", RegexOptions.Singleline).Cast<Match>()
+                .Select(m => m.Groups[1].Value).ToList();
         }
 
         private static void AssertIpadMp4(Workspace work, string mp4)
